@@ -1,0 +1,9 @@
+namespace SpriteEngine
+{
+    public class MyClass
+    {
+        public MyClass()
+        {
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Content;
+
+
+
+namespace SpriteEngine
+{
+	public class SpriteSheet
+	{
+		public int cellWidth, cellHeight, cellsCount;
+		public Texture2D ssTexture;
+
+		public SpriteSheet(Texture2D ssTexture, int cellWidth, int cellHeight, int cellsCount)
+		{
+			this.ssTexture = ssTexture;
+			this.cellWidth = cellWidth;
+			this.cellHeight = cellHeight;
+			this.cellsCount = cellsCount;
+
+		}
+
+		public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum)
+		{
+			int partA;
+			int partB = cellNum / this.cellsCount;
+			partA = cellNum % cellsCount;
+			
+			spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), Color.White);
+
+		}
+		 public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha)
+        {
+            int partA;
+            int partB = cellNum / this.cellsCount;
+            partA = cellNum % cellsCount;
+
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), new Color(1f, 1f, 1f, alpha));
+        }
+        public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha, Color color, SpriteEffects effect)
+        {
+            int partA;
+            int partB = cellNum / this.cellsCount;
+            partA = cellNum % cellsCount;
+
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, 0f, Vector2.Zero, effect, 0f);
+        }
+        public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha, Color color, float rotation)
+        {
+            int partA;
+            int partB = cellNum / this.cellsCount;
+            partA = cellNum % cellsCount;
+
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X, (int)position.Y, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, rotation, new Vector2(cellWidth / 2, cellHeight / 2), SpriteEffects.None, 0f);
+        }
+		
+	}
+}
