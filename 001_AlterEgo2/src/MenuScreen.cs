@@ -179,7 +179,7 @@ namespace AlterEgo2 {
 		}
 		private void Credits(object sender, EventArgs e) {
 			screenState = ScreenState.FadeOut;
-			nextScreen = new CreditsScreen();
+			nextScreen = new OutroScreen();
 			level.swapSound.Play(ScreenManager.sound, 0, 0);
 		}
 		private void GameExit(object sender, EventArgs e) {

@@ -64,7 +64,7 @@ namespace AlterEgo2
             spriteMode = false;
         }
 
-        public Particle(Vector2 position, Vector2 velocity, Color color, int lifeTime, int size, bool gravityEnabled)
+        public Particle(Vector2 position, Vector2 velocity, Color color, int lifeTime, int size, bool gravityEnabled = false)
         {
             this.position = position;
             this.velocity = velocity;

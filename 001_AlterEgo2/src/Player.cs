@@ -157,7 +157,7 @@ namespace AlterEgo2
                 isDead = true;
 
                 SpriteEffects effect = SpriteEffects.None;
-                if (level.phantomKind == Level.PhantomKinds.Mirror)
+                if (level.phantomKind == Level.PhantomKinds.Horizontal)
                 {
                     effect = SpriteEffects.FlipHorizontally;
                 }
@@ -300,7 +300,7 @@ namespace AlterEgo2
         {
             if (!level.onTeleport)
             {
-                if (level.phantomKind == Level.PhantomKinds.Mirror)
+                if (level.phantomKind == Level.PhantomKinds.Horizontal)
                 {
                     phantomPosition.X = 396f - (position.X - 396f);
                     phantomPosition.Y = position.Y;
@@ -355,7 +355,7 @@ namespace AlterEgo2
                     SpriteEffects effect = SpriteEffects.None;
                     if (!level.onTeleport)
                     {
-                        if (level.phantomKind == Level.PhantomKinds.Mirror)
+                        if (level.phantomKind == Level.PhantomKinds.Horizontal)
                         {
                             effect = SpriteEffects.FlipHorizontally;
                         }
@@ -1104,7 +1104,7 @@ namespace AlterEgo2
                     // Если мы не телепортируемся сейчас
                     if (!level.onTeleport)
                     {
-                        if (level.phantomKind == Level.PhantomKinds.Mirror)
+                        if (level.phantomKind == Level.PhantomKinds.Horizontal)
                         {
                             sprite.Draw(spriteBatch, phantomPosition, (0.65f) + (0.25f) * (float)(Math.Cos(count * 10)), Color.White, SpriteEffects.FlipHorizontally);
                         }
@@ -1127,7 +1127,7 @@ namespace AlterEgo2
                     // Если мы не телепортируемся сейчас
                     if (!level.onTeleport)
                     {
-                        if (level.phantomKind == Level.PhantomKinds.Mirror)
+                        if (level.phantomKind == Level.PhantomKinds.Horizontal)
                         {
                             sprite.Draw(spriteBatch, phantomPosition, 1.0f, Color.White, SpriteEffects.FlipHorizontally);
                         }
