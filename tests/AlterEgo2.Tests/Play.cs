@@ -18,12 +18,12 @@ namespace AlterEgo2.Tests {
 			Level.LoadLevel(levelNum, false);
 		}
 
-		// A scene: a floor from x0 to x1 and the hero at heroX on it; Add more, then Start
-		public Play(GameFixture fixture, int x0, int x1, float heroX) {
+		// A scene: a floor from x0 to x1 and the hero at heroX above it; Add more, then Start
+		public Play(GameFixture fixture, int x0, int x1, float heroX, float heroY = 420) {
 			Level = new Level(fixture.Game.Services, fixture.Game.screenManager);
 			Level.levelNum = 2;
 			for (int x = x0; x <= x1; x += 24) Add(GameObject.GameObjectKind.SolidBlock, x, 456, 0);
-			Add(GameObject.GameObjectKind.Hero, heroX, 420, 1, 0, 3);
+			Add(GameObject.GameObjectKind.Hero, heroX, heroY, 1, 0, 3);
 		}
 
 		public GameObject Add(GameObject.GameObjectKind kind, float x, float y, int tileSet, int id = 0, int depth = 1) {

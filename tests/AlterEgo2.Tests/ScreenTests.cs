@@ -136,6 +136,31 @@ namespace AlterEgo2.Tests {
 		}
 
 		[Fact]
+		public void AGamepadRumblesOnCollectUnlessOptionsTurnItOff() {
+			float[] rumble = Input.Get<float[]>(typeof(VibrationManager), "timeLeft");
+			Play play = new Play(fixture, 12, 780, 36);
+			play.Add(GameObject.GameObjectKind.Pixel, 84, 432, 2);
+			play.Start(Level.PhantomKinds.Horizontal, 0).WalkTo(100);
+			Assert.True(rumble[0] > 0);
+			Frames(60);
+			Assert.True(rumble[0] <= 0);
+
+			// Options' third button turns the rumble off and on
+			Open(new OptionsScreen());
+			Press(Keys.Down);
+			Press(Keys.Down);
+			Press(Keys.Enter);
+			Assert.Equal(0, Manager.vibration);
+			play = new Play(fixture, 12, 780, 36);
+			play.Add(GameObject.GameObjectKind.Pixel, 84, 432, 2);
+			play.Start(Level.PhantomKinds.Horizontal, 0).WalkTo(100);
+			Assert.Equal(0, play.PixelsLeft);
+			Assert.Equal(0, rumble[0]);
+			Press(Keys.Enter);
+			Assert.Equal(1, Manager.vibration);
+		}
+
+		[Fact]
 		public void CreditsRollOverLevel36WithTheOutroSong() {
 			Open(new MenuScreen());
 			Press(Keys.Down);
