@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -13,6 +14,10 @@ namespace AlterEgo2 {
 		// Every screen draws in these coordinates; other window sizes stretch them
 		public const int Width = 800, Height = 480;
 		static readonly Point[] resolutions = { new Point(800, 480), new Point(1200, 720), new Point(1600, 960) };
+
+		// DesktopGL hands the mouse to no TouchPanel: a click goes on to it as a mouse touch, a Tap for the menus
+		static readonly MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) });
+		ButtonState mouseButton;
 
 		List<Screen> screens = new List<Screen>();
 		RenderTarget2D frame;
@@ -67,6 +72,12 @@ namespace AlterEgo2 {
 		public override void Update(GameTime gameTime) {
 			preKeyState = keyState;
 			keyState = Keyboard.GetState();
+			MouseState mouse = Mouse.GetState();
+			if (mouse.LeftButton != mouseButton) {
+				mouseButton = mouse.LeftButton;
+				TouchLocationState touch = mouseButton == ButtonState.Pressed ? TouchLocationState.Pressed : TouchLocationState.Released;
+				addTouch.Invoke(null, new object[] { 0, touch, new Vector2(mouse.X, mouse.Y), true });
+			}
 			VibrationManager.Update(gameTime);
 			// Screens add and remove screens as they update
 			foreach (Screen screen in screens.ToArray()) {
