@@ -94,6 +94,18 @@ namespace AlterEgo2.Tests {
 				Input.Touch(4, TouchLocationState.Released, new Vector2(680, 380));
 				play.Step(2);
 				Assert.Equal("two", Shown(play.Level));
+
+				// The tap that closes the dialog does not jump too
+				y = play.Hero.position.Y;
+				for (int id = 5; id <= 6; id++) {
+					Input.Touch(id, TouchLocationState.Pressed, new Vector2(680, 380));
+					play.Step(3);
+					Input.Touch(id, TouchLocationState.Released, new Vector2(680, 380));
+					play.Step(3);
+				}
+				Assert.False(dialog.active);
+				play.Step(10);
+				Assert.InRange(play.Hero.position.Y, y - 2, y + 2);
 			} finally {
 				typeof(TouchPanelState).GetMethod("ReleaseAllTouches", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TouchPanel.GetState(fixture.Game.Window), null);
 			}
