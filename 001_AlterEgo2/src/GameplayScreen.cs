@@ -38,8 +38,7 @@ namespace AlterEgo2 {
 			level.Update(gameTime);
 			if (screenState != ScreenState.Active) return;
 
-			if ((ScreenManager.keyState.IsKeyDown(Keys.Escape) && ScreenManager.preKeyState.IsKeyUp(Keys.Escape)) ||
-							GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
+			if (ScreenManager.KeyPressed(Keys.Escape) || GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
 				nextScreen = new SelectLevelScreen();
 			} else if (level.levelCompleted) {
 				nextScreen = levelNum < LastLevel ? (Screen)new IntroScreen(levelNum + 1) : new OutroScreen();

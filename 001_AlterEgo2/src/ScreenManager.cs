@@ -104,6 +104,11 @@ namespace AlterEgo2 {
 			}
 		}
 
+		// The key went down this frame
+		public bool KeyPressed(Keys key) {
+			return keyState.IsKeyDown(key) && preKeyState.IsKeyUp(key);
+		}
+
 		public void DrawShadowString(Vector2 position, string text, Color color, float scale) {
 			SpriteBatch.DrawString(Font, text, position + new Vector2(2, 2), Color.Black * 0.8f, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 			SpriteBatch.DrawString(Font, text, position, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
@@ -141,8 +146,9 @@ namespace AlterEgo2 {
 		}
 
 		public void LoadSettings() {
-			if (File.Exists(SettingsFile)) {
-				XElement settings = XDocument.Load(SettingsFile).Root;
+			string file = SettingsFile;
+			if (File.Exists(file)) {
+				XElement settings = XDocument.Load(file).Root;
 				sound = (int)settings.Element("sound");
 				music = (int)settings.Element("music");
 				vibration = (int)settings.Element("vibration");
@@ -154,13 +160,14 @@ namespace AlterEgo2 {
 		}
 
 		public void SaveSettings() {
-			Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+			string file = SettingsFile;
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			new XDocument(new XElement("settings",
 				new XElement("sound", sound),
 				new XElement("music", music),
 				new XElement("vibration", vibration),
 				new XElement("fullScreen", fullScreen),
-				new XElement("resolution", resolution))).Save(SettingsFile);
+				new XElement("resolution", resolution))).Save(file);
 		}
 	}
 }

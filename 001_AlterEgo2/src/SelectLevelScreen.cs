@@ -10,7 +10,6 @@ namespace AlterEgo2 {
 		ContentManager content;
 		Level level;
 		Texture2D buttonTexture;
-		Texture2D blank;
 		List<SimpleButton> buttons = new List<SimpleButton>();
 		Screen nextScreen;
 
@@ -23,7 +22,6 @@ namespace AlterEgo2 {
 
 		public override void LoadContent() {
 			content = new ContentManager(ScreenManager.Game.Services, "Content");
-			blank = ScreenManager.BlankTexture;
 			buttonTexture = content.Load<Texture2D>("buttonTexture1");
 
 			// One button a shipped level
@@ -46,10 +44,6 @@ namespace AlterEgo2 {
 			ScreenManager.Game.ResetElapsedTime();
 		}
 
-		bool Pressed(Keys key) {
-			return ScreenManager.keyState.IsKeyDown(key) && ScreenManager.preKeyState.IsKeyUp(key);
-		}
-
 		public override void Update(GameTime gameTime) {
 			level.UpdateFreeCamera(gameTime);
 			level.player.localPM.Update(gameTime);
@@ -61,21 +55,21 @@ namespace AlterEgo2 {
 			}
 			if (screenState != ScreenState.Active) return;
 
-			if (Pressed(Keys.Escape) || GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
+			if (ScreenManager.KeyPressed(Keys.Escape) || GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
 				level.swapSound.Play(ScreenManager.sound, 0, 0);
 				screenState = ScreenState.FadeOut;
 				nextScreen = new MenuScreen();
 				return;
 			}
 
-			int step = Pressed(Keys.Down) ? 1 : Pressed(Keys.Up) ? -1 : 0;
+			int step = ScreenManager.KeyPressed(Keys.Down) ? 1 : ScreenManager.KeyPressed(Keys.Up) ? -1 : 0;
 			if (step != 0) {
 				level.bridgeSound.Play(ScreenManager.sound, -1, 0);
 				int n = buttons.FindIndex(b => b.selected);
 				buttons[n].selected = false;
 				buttons[(n + step + buttons.Count) % buttons.Count].selected = true;
 			}
-			if (Pressed(Keys.Enter)) {
+			if (ScreenManager.KeyPressed(Keys.Enter)) {
 				buttons.Find(b => b.selected).Tap();
 			}
 
@@ -98,7 +92,7 @@ namespace AlterEgo2 {
 			level.Draw(batch, false);
 
 			batch.Begin();
-			foreach (SimpleButton button in buttons) { button.Draw(batch, blank, ScreenManager.Font, 0.6f); }
+			foreach (SimpleButton button in buttons) { button.Draw(batch, ScreenManager.BlankTexture, ScreenManager.Font, 0.6f); }
 			batch.End();
 		}
 
