@@ -334,6 +334,7 @@ namespace AlterEgo2
                             player.localPM.SpawnParticle(new Particle(go.position, new Vector2(go.velocity.X *0.5f, -2.5f), new Sprite(go.sprite.ss, new Animation(go.sprite.animation.currentFrame)), Color.White, 25, SpriteEffects.None, true));
                             if (go.kind != GameObject.GameObjectKind.SkullShot) enemySpawners.Add(new EnemySpawner(go));
                             enemiesList.RemoveAt(i--);
+                            continue;
                         }
                         else
                         {
@@ -353,6 +354,7 @@ namespace AlterEgo2
                             player.localPM.SpawnParticle(new Particle(go.position, new Vector2(go.velocity.X * 0.5f, -2.5f), new Sprite(go.sprite.ss, new Animation(go.sprite.animation.currentFrame)), Color.White, 25, SpriteEffects.None, true));
                             if (go.kind != GameObject.GameObjectKind.SkullShot) enemySpawners.Add(new EnemySpawner(go));
                             enemiesList.RemoveAt(i--);
+                            continue;
                         }
                         else
                         {

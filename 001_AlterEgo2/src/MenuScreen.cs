@@ -28,6 +28,7 @@ namespace AlterEgo2 {
 		public override void Unload() {
 			level.Dispose();
 			content.Unload();
+			blank.Dispose();
 		}
 
 		public override void LoadContent() {

@@ -29,6 +29,7 @@ namespace AlterEgo2 {
 		public override void Unload() {
 			level.Dispose();
 			content.Unload();
+			blank.Dispose();
 		}
 
 		public override void LoadContent() {

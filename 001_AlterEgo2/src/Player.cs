@@ -785,7 +785,11 @@ namespace AlterEgo2
                     {
                         if (element.kind != GameObject.GameObjectKind.Platform)
                         {
-                            position = new Vector2(position.X - intersectionDepthRect.X, position.Y);
+                            // по X зеркален только горизонтальный фантом
+                            if (level.phantomKind == Level.PhantomKinds.Vertical)
+                                position = new Vector2(position.X + intersectionDepthRect.X, position.Y);
+                            else
+                                position = new Vector2(position.X - intersectionDepthRect.X, position.Y);
 
                             // Пересчитываем границу после их изменения
                             boundRect = BoundingRectangle;
@@ -959,6 +963,9 @@ namespace AlterEgo2
                 {
                     Vector2 intersectionDepthRect =
                         phantomBoundRect.GetIntersectionDepth(element.boundRect);
+                    // у вертикального фантома Y зеркален
+                    if (level.phantomKind == Level.PhantomKinds.Vertical)
+                        intersectionDepthRect.Y = -intersectionDepthRect.Y;
                     if (element.kind == GameObject.GameObjectKind.Ladder)
                     {
                         onLadder = true;
@@ -966,7 +973,7 @@ namespace AlterEgo2
                             onReshetka = true;
 
                         // Если мы на верхней границе лесницы
-                        if ((objects.Count == 1) && (element.tag == 1))
+                        if ((phantomObjects.Count == 1) && (element.tag == 1))
                         {
                             ladderEdgePosition = element.position;
                             onLadderEdge = true;

@@ -24,7 +24,7 @@ namespace AlterEgo2
                 {
                     continue;
                 }
-                if (leftId == -1 && touch.Position.X < 400)
+                if (leftId == -1 && touch.State == TouchLocationState.Pressed && touch.Position.X < 400)
                 {
                     leftId = touch.Id;
                     leftCenter = touch.Position;

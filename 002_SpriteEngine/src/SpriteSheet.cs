@@ -36,7 +36,7 @@ namespace SpriteEngine
             int partB = cellNum / this.cellsCount;
             partA = cellNum % cellsCount;
 
-            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), new Color(1f, 1f, 1f, alpha));
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), Color.White * alpha);
         }
         public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha, Color color, SpriteEffects effect)
         {

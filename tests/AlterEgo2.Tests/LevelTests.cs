@@ -104,6 +104,19 @@ namespace AlterEgo2.Tests {
 			Assert.Equal(play.Hero.position.X, play.Hero.phantomPosition.X);
 			Assert.Equal(478f - play.Hero.position.Y, play.Hero.phantomPosition.Y, 2);
 
+			// Upside down, the phantom's wall stops the hero and its ceiling holds him up
+			play = new Play(fixture, 12, 780, 100);
+			play.Add(Kind.SolidBlock, 300, 60, 0, 10);
+			play.Start(Level.PhantomKinds.Vertical, 0);
+			play.Step(120, Keys.Right);
+			Assert.InRange(play.Hero.position.X, 270f, 280f);
+			play = new Play(fixture, 1, 0, 100);
+			for (int x = 12; x <= 204; x += 24) play.Add(Kind.SolidBlock, x, 36, 0, 10);
+			play.Start(Level.PhantomKinds.Vertical, 0);
+			play.Step(60);
+			Assert.False(play.Hero.isDead);
+			Assert.InRange(play.Hero.position.Y, 419f, 421.5f);
+
 			play = new Play(fixture, 12, 780, 100);
 			GameObject wall = play.Add(Kind.SolidBlock, 692, 420, 0);
 			play.Start(Level.PhantomKinds.Horizontal, 2);
