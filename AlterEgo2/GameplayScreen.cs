@@ -41,7 +41,7 @@ namespace AlterEgo2 {
 			if (ScreenManager.KeyPressed(Keys.Escape) || GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
 				nextScreen = new SelectLevelScreen();
 			} else if (level.levelCompleted) {
-				nextScreen = levelNum < LastLevel ? (Screen)new IntroScreen(levelNum + 1) : new OutroScreen();
+				nextScreen = levelNum < LastLevel ? new IntroScreen(levelNum + 1) : new OutroScreen();
 			} else if (level.player.isDead && level.player.deadCount > DeadTime) {
 				nextScreen = new GameplayScreen(levelNum);
 			}

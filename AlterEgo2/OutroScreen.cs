@@ -125,14 +125,14 @@ namespace AlterEgo2 {
             if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed) {
                 if (screenState == ScreenState.Active) {
                     screenState = ScreenState.FadeOut;
-                    level.swapSound.Play((float)ScreenManager.sound, 0, 0);
+                    level.swapSound.Play(ScreenManager.sound, 0, 0);
                 }
             }
 
             if (nowState.IsKeyDown(Keys.Escape) && preState.IsKeyUp(Keys.Escape)) {
                 if (screenState == ScreenState.Active) {
                     screenState = ScreenState.FadeOut;
-                    level.swapSound.Play((float)ScreenManager.sound, 0, 0);
+                    level.swapSound.Play(ScreenManager.sound, 0, 0);
                 }
             }
 
