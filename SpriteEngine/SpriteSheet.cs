@@ -23,36 +23,36 @@ namespace SpriteEngine
 
 		public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum)
 		{
-			int partA;
-			int partB = cellNum / this.cellsCount;
-			partA = cellNum % cellsCount;
+			int column;
+			int row = cellNum / this.cellsCount;
+			column = cellNum % cellsCount;
 			
-			spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), Color.White);
+			spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(column * this.cellWidth, row * this.cellHeight, this.cellWidth, this.cellHeight), Color.White);
 
 		}
 		 public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha)
         {
-            int partA;
-            int partB = cellNum / this.cellsCount;
-            partA = cellNum % cellsCount;
+            int column;
+            int row = cellNum / this.cellsCount;
+            column = cellNum % cellsCount;
 
-            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), Color.White * alpha);
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(column * this.cellWidth, row * this.cellHeight, this.cellWidth, this.cellHeight), Color.White * alpha);
         }
         public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha, Color color, SpriteEffects effect)
         {
-            int partA;
-            int partB = cellNum / this.cellsCount;
-            partA = cellNum % cellsCount;
+            int column;
+            int row = cellNum / this.cellsCount;
+            column = cellNum % cellsCount;
 
-            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, 0f, Vector2.Zero, effect, 0f);
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X - cellWidth / 2, (int)position.Y - cellHeight / 2, this.cellWidth, this.cellHeight), new Rectangle(column * this.cellWidth, row * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, 0f, Vector2.Zero, effect, 0f);
         }
         public void Draw(SpriteBatch spriteBatch, Vector2 position, int cellNum, float alpha, Color color, float rotation)
         {
-            int partA;
-            int partB = cellNum / this.cellsCount;
-            partA = cellNum % cellsCount;
+            int column;
+            int row = cellNum / this.cellsCount;
+            column = cellNum % cellsCount;
 
-            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X, (int)position.Y, this.cellWidth, this.cellHeight), new Rectangle(partA * this.cellWidth, partB * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, rotation, new Vector2(cellWidth / 2, cellHeight / 2), SpriteEffects.None, 0f);
+            spriteBatch.Draw(ssTexture, new Rectangle((int)position.X, (int)position.Y, this.cellWidth, this.cellHeight), new Rectangle(column * this.cellWidth, row * this.cellHeight, this.cellWidth, this.cellHeight), color * alpha, rotation, new Vector2(cellWidth / 2, cellHeight / 2), SpriteEffects.None, 0f);
         }
 		
 	}
