@@ -13,7 +13,7 @@ namespace AlterEgo2 {
 	public class ScreenManager : DrawableGameComponent {
 		// Every screen draws in these coordinates; other window sizes stretch them
 		public const int Width = 800, Height = 480;
-		static readonly Point[] resolutions = { new Point(800, 480), new Point(1200, 720), new Point(1600, 960) };
+		static readonly Point[] resolutions = { new Point(Width, Height), new Point(1200, 720), new Point(1600, 960) };
 
 		// DesktopGL hands the mouse to no TouchPanel: a click goes on to it as a mouse touch, a Tap for the menus
 		static readonly MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) });
